@@ -172,7 +172,7 @@ public class GameInformation : MonoBehaviour
 
         RedrawPlayerList();
 
-        if (activeGame.gameMode == GameModes.GAMEMODE_RANGE)
+        if (activeGame.gameMode == GameModes.PracticeRange)
         {
             distanceCard.style.display = DisplayStyle.None;
         }
@@ -246,7 +246,7 @@ public class GameInformation : MonoBehaviour
             if (activePlayer != null)
             {
                 activePlayerName.text = activePlayer.name;
-                if (activeGame.gameMode == GameModes.GAMEMODE_RANGE)
+                if (activeGame.gameMode == GameModes.PracticeRange)
                 {
                     activePlayerScore.text = activePlayer.shotCountTotal.ToString();
                 }
@@ -320,7 +320,7 @@ public class GameInformation : MonoBehaviour
             float lateralDistance = ballPhysics.ballData.lateral;
             // Ball data is in meters; only the yards setting converts, with height going to feet
             // rather than yards.
-            if (GlobalState.displayUnits == DisplayUnits.DisplayUnits_Yards)
+            if (GlobalState.displayUnits == OGSDisplayUnits.Imperial)
             {
                 carryDistance *= OGSUnitConversions.YardsInMeter;
                 totalDistance *= OGSUnitConversions.YardsInMeter;
@@ -363,7 +363,7 @@ public class GameInformation : MonoBehaviour
             // Aim figures freeze once a shot is launched so the card keeps the pre-shot distance.
             if (!ballPhysics.shotLaunched)
             {
-                if (GlobalState.displayUnits == DisplayUnits.DisplayUnits_Yards)
+                if (GlobalState.displayUnits == OGSDisplayUnits.Imperial)
                 {
                     distanceText.text = string.Format("{0}", Mathf.Round(aimDistanceYards));
                     // The "#.0" format drops the leading zero, so 0.4 shows as ".4" and zero shows
@@ -381,7 +381,7 @@ public class GameInformation : MonoBehaviour
                 }
             }
 
-            if (activeGame.gameMode == GameModes.GAMEMODE_RANGE)
+            if (activeGame.gameMode == GameModes.PracticeRange)
             {
                 mapHole.text = "Practice Range";
                 mapPar.text = "";
@@ -497,7 +497,7 @@ public class GameInformation : MonoBehaviour
     /// </summary>
     public void ConfigureMenu(GameModes gameMode)
     {
-        if (gameMode == GameModes.GAMEMODE_RANGE)
+        if (gameMode == GameModes.PracticeRange)
         {
             scorecardButton.style.display = DisplayStyle.None;
         }

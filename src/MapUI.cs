@@ -55,7 +55,7 @@ public class MapUI : MonoBehaviour
         if (activeGame == null) {
             return;
         }
-        if (activeGame.gameMode == GameModes.Range) {
+        if (activeGame.gameMode == GameModes.PracticeRange) {
             // In range mode the hole marker is hidden, but its position and label are still
             // updated below.
             holeMarker.SetActive(false);
@@ -71,7 +71,7 @@ public class MapUI : MonoBehaviour
         // Distances are in world units and include height differences. Yards mode converts them
         // with YardsInMeter.
         float aimDistance = Vector3.Distance(aimPoint.transform.position, activeGame.currentBallPosition);
-        if (GlobalState.displayUnits == DisplayUnits.Yards) {
+        if (GlobalState.displayUnits == OGSDisplayUnits.Imperial) {
             float aimDistanceYards = Mathf.Round(aimDistance * OGSUnitConversions.YardsInMeter);
             aimTextObject.text = aimDistanceYards.ToString();
         } else {
@@ -86,7 +86,7 @@ public class MapUI : MonoBehaviour
         float holeDistanceBetween = Vector3.Distance(holeMarker.transform.position, aimMarker.transform.position);
         TextMeshPro holeTextObject = holeMarker.GetComponentInChildren<TextMeshPro>();
         float holeDistance = Vector3.Distance(activeGame.currentHolePosition, activeGame.currentBallPosition);
-        if (GlobalState.displayUnits == DisplayUnits.Yards) {
+        if (GlobalState.displayUnits == OGSDisplayUnits.Imperial) {
             float aimDistanceYards = Mathf.Round(holeDistance * OGSUnitConversions.YardsInMeter);
             holeTextObject.text = holeDistanceBetween > 1f ? aimDistanceYards.ToString() : "";
         } else {

@@ -143,8 +143,8 @@ public class ScorecardDialog : MonoBehaviour
             if (colOut != null) colOut.text = string.Format("{0}", totalP1);
             Label colIn = playerRow.Q<Label>("colIn");
             if (colIn != null) colIn.text = string.Format("{0}", totalP2);
-            Label total = playerRow.Q<Label>("colTotal");
-            if (total != null) total.text = string.Format("{0}", totalP1 + totalP2);
+            Label colTotal = playerRow.Q<Label>("colTotal");
+            if (colTotal != null) colTotal.text = string.Format("{0}", totalP1 + totalP2);
         }
     }
 }
