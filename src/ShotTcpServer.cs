@@ -170,6 +170,9 @@ public class ShotTcpServer
         resultData.endPosition = ball.positionEnded;
 
         resultData.ballTrail = ball.trailPositions.ToArray();
+        resultData.heightSamples = ball.heightSamples.ToArray();
+        resultData.distanceSamples = ball.distanceSamples.ToArray();
+        resultData.lateralSamples = ball.lateralSamples.ToArray();
         // Set when the result is queued, not when it is written. ResetShotResult clears it.
         this.isResultSent = true;
         string json = JsonUtility.ToJson(resultData);

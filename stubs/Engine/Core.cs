@@ -128,9 +128,8 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>()
         {
-            if (!activeInHierarchy) return default;
             T own = GetComponent<T>();
-            if (own != null) return own;
+            if (own != null || !activeInHierarchy) return own;
             foreach (Transform child in transform.children)
             {
                 T found = child.gameObject.GetComponentInChildren<T>();
@@ -274,6 +273,7 @@ namespace UnityEngine
         readonly IEnumerator routine;
         internal bool done;
         float resumeAt;
+        int yieldedFrame;
         Coroutine waitingFor;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -289,6 +289,7 @@ namespace UnityEngine
                 done = true;
                 return;
             }
+            yieldedFrame = Time.frameCount;
             resumeAt = routine.Current is WaitForSeconds w ? Time.time + w.seconds : 0f;
             waitingFor = routine.Current as Coroutine;
         }
@@ -296,7 +297,7 @@ namespace UnityEngine
         internal void Resume()
         {
             if (done || owner.destroyed || !owner.gameObject.activeInHierarchy) { done = true; return; }
-            if (Time.time < resumeAt || (waitingFor != null && !waitingFor.done)) return;
+            if (Time.frameCount == yieldedFrame || Time.time < resumeAt || (waitingFor != null && !waitingFor.done)) return;
             MoveNext();
         }
     }

@@ -265,13 +265,20 @@ namespace UnityEngine
             Vector3 centre = ball.Centre, offset = centre - rb.transform.position;
             Vector3 fromCentre = from + offset, path = centre - fromCentre;
             normal = Vector3.zero;
-            if (path.magnitude > 1e-6f && other.ClosestPoint(fromCentre) != fromCentre
-                && (other.ClosestPoint(fromCentre) - fromCentre).magnitude > r
+            bool swept = false;
+            if (path.magnitude > 1e-6f && (other.ClosestPoint(fromCentre) - fromCentre).magnitude > r
                 && other.Cast(fromCentre, path.normalized, r, out float distance, out normal) && distance <= path.magnitude)
             {
-                centre = fromCentre + path.normalized * distance;
+                // The grown box has square edges; the ball touches only where it is within r.
+                Vector3 hit = fromCentre + path.normalized * distance, touch = hit - other.ClosestPoint(hit);
+                swept = touch.magnitude <= r + defaultContactOffset;
+                if (swept)
+                {
+                    centre = hit;
+                    normal = touch.magnitude > 1e-6f ? touch.normalized : normal;
+                }
             }
-            else
+            if (!swept)
             {
                 Vector3 closest = other.ClosestPoint(centre), away = centre - closest;
                 if (away.magnitude > r + defaultContactOffset) return false;
