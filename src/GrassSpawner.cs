@@ -39,7 +39,7 @@ public class GrassSpawner : MonoBehaviour
         {
             // With 10000 blades this makes nine calls of 1023 and a last call of 793.
             int count = Mathf.Min(1023, bladeCount - i);
-            Graphics.DrawMeshInstanced(grassMesh, 0, grassMaterial, matrices, count);
+            Graphics.DrawMeshInstanced(grassMesh, 0, grassMaterial, matrices[i..(i + count)], count);
         }
     }
 }

@@ -40,7 +40,7 @@ public class TcpServerTests
         return text.ToString();
     }
 
-    public static void Send(NetworkStream stream, string json)
+    static void Send(NetworkStream stream, string json)
     {
         byte[] data = Encoding.UTF8.GetBytes(json);
         stream.Write(data, 0, data.Length);
