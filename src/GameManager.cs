@@ -145,7 +145,7 @@ public class GameManager : MonoBehaviour
         }
 
         Player player = activeGame.GetActivePlayer();
-        if (!server.isResultSent)
+        if (!server.isResultSent && !activeGame.handledShot)
         {
             server.SendShotResult(golfPhysics, golfPhysics.shotData, player.id, player.clubs[player.currentClub]);
         }

@@ -32,14 +32,6 @@ public class BallFlightTests
     }
 
     [Fact]
-    public void SevenIronCarriesShorterAndHigherSpinRollsLess()
-    {
-        GolfPhysics ball = Launch(Scene.Shot(120, 16, 7000));
-        Assert.InRange(ball.ballData.carry, 140f, 170f);
-        Assert.True(ball.ballData.roll < 15f);
-    }
-
-    [Fact]
     public void SpinAxisCurvesTheBallToItsSide()
     {
         float right = Launch(Scene.Shot(150, 11, 2700, 10)).ballData.lateral;

@@ -125,6 +125,8 @@ public class GameTests
         Assert.True(game.ball.isInLake);
         Assert.Equal(0, alice.scorecard[0]);
         Assert.True(dialog.isOpen);
+        FrameLoop.Step(10);
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(TcpServerTests.Read(game.stream, t => false, 300), "\"type\":\"result\""));
         game.Control(ControlCommand.Drop);
         Assert.False(dialog.isOpen);
         Assert.Equal(1, alice.scorecard[0]);
