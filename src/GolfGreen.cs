@@ -21,6 +21,7 @@ namespace OGSServer
     }
 }
 
+// Named by the using lines of ShotTcpServer, RangeTarget and RangeTargetRing; none of this code's types is in it.
 namespace LorviBex.OpenGolfSim.Tools
 {
 }
