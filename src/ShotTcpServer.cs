@@ -93,58 +93,70 @@ public class ShotTcpServer
         NetworkStream stream = client.GetStream();
         byte[] buffer = new byte[4096];
 
-        while (running && client.Connected)
+        try
         {
-            // First, send any queued messages
-            lock (outgoingMessageQueue)
+            while (running && client.Connected)
             {
-                while (outgoingMessageQueue.Count > 0)
+                // First, send any queued messages
+                lock (outgoingMessageQueue)
                 {
-                    string msg = outgoingMessageQueue.Dequeue();
-                    Debug.Log("Client thread: Sending outgoing message: " + msg);
-                    byte[] data = System.Text.Encoding.UTF8.GetBytes(msg);
-                    stream.Write(data, 0, data.Length);
+                    while (outgoingMessageQueue.Count > 0)
+                    {
+                        string msg = outgoingMessageQueue.Dequeue();
+                        Debug.Log("Client thread: Sending outgoing message: " + msg);
+                        byte[] data = System.Text.Encoding.UTF8.GetBytes(msg);
+                        stream.Write(data, 0, data.Length);
+                    }
                 }
-            }
 
-            // Try reading
-            if (stream.DataAvailable)
-            {
-                // Each Read of up to 4096 bytes is parsed as exactly one JSON document.
-                int bytesRead = stream.Read(buffer, 0, buffer.Length);
-                if (bytesRead > 0)
+                // Try reading. A closed connection also polls as readable, and its read returns 0 bytes.
+                if (client.Client.Poll(0, SelectMode.SelectRead))
                 {
-                    string message = System.Text.Encoding.UTF8.GetString(buffer, 0, bytesRead);
-                    Debug.Log("Message " + message);
-                    try {
-                        ReceivedJsonData receivedData = JsonUtility.FromJson<ReceivedJsonData>(message);
-                        Debug.Log(receivedData.type);
-                        Debug.Log(JsonUtility.ToJson(receivedData));
-                        if (receivedData != null)
-                        {
-                            // A type other than "shot" or "control" is ignored without a log.
-                            if (receivedData.type == "shot")
+                    // Each Read of up to 4096 bytes is parsed as exactly one JSON document.
+                    int bytesRead = stream.Read(buffer, 0, buffer.Length);
+                    if (bytesRead > 0)
+                    {
+                        string message = System.Text.Encoding.UTF8.GetString(buffer, 0, bytesRead);
+                        Debug.Log("Message " + message);
+                        try {
+                            ReceivedJsonData receivedData = JsonUtility.FromJson<ReceivedJsonData>(message);
+                            Debug.Log(receivedData.type);
+                            Debug.Log(JsonUtility.ToJson(receivedData));
+                            if (receivedData != null)
                             {
-                                Debug.Log($"Parsed SHOT: (ballSpeed={receivedData.shot.ballSpeed})");
-                                enqueueShotCallback(receivedData.shot);
-                            } else if (receivedData.type == "control")
+                                // A type other than "shot" or "control" is ignored without a log.
+                                if (receivedData.type == "shot")
+                                {
+                                    Debug.Log($"Parsed SHOT: (ballSpeed={receivedData.shot.ballSpeed})");
+                                    enqueueShotCallback(receivedData.shot);
+                                } else if (receivedData.type == "control")
+                                {
+                                    Debug.Log($"Parsed CONTROL: (command={receivedData.control.command},state={receivedData.control.state})");
+                                    enqueueControlCallback(receivedData.control);
+                                }
+                            } else
                             {
-                                Debug.Log($"Parsed CONTROL: (command={receivedData.control.command},state={receivedData.control.state})");
-                                enqueueControlCallback(receivedData.control);
+                                Debug.LogWarning("Received message is not valid JSON for ReceivedJsonData.");
                             }
-                        } else
+                        }
+                        catch (System.Exception e)
                         {
-                            Debug.LogWarning("Received message is not valid JSON for ReceivedJsonData.");
+                            Debug.LogWarning("JSON Parsing Error: " + e.Message);
                         }
                     }
-                    catch (System.Exception e)
+                    else
                     {
-                        Debug.LogWarning("JSON Parsing Error: " + e.Message);
+                        break;
                     }
                 }
-            }
 
-            Thread.Sleep(50); // Sleep a little to avoid busy-looping
+                Thread.Sleep(50); // Sleep a little to avoid busy-looping
+            }
+        }
+        catch (System.Exception e)
+        {
+            // The client has gone away: only this client's thread ends.
+            Debug.LogWarning("Client thread: connection lost: " + e.Message);
         }
 
         client.Close();

@@ -87,4 +87,34 @@ public class TcpServerTests
             server.Stop();
         }
     }
+
+    [Fact]
+    public void ClientsThatHaveGoneAwayLeaveTheResultsToTheConnectedClient()
+    {
+        Scene.Clear();
+        GolfPhysics ball = Scene.Ball(Vector3.zero);
+        int port = FreePort();
+        var server = new ShotTcpServer(port, shot => { }, control => { });
+        server.Start();
+        try
+        {
+            Connect(port).Close();
+            TcpClient reset = Connect(port);
+            reset.LingerState = new LingerOption(true, 0);
+            reset.Close();
+            Thread.Sleep(300);
+
+            using TcpClient client = Connect(port);
+            for (int i = 1; i <= 3; i++)
+            {
+                server.SendShotResult(ball, Scene.Shot(100 + i, 12, 3000), "p" + i, new Club { name = "7 Iron" });
+                string player = $"\"playerId\":\"p{i}\"";
+                Assert.Contains(player, Read(client.GetStream(), t => t.Contains(player)));
+            }
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
 }
