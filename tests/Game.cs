@@ -84,9 +84,7 @@ public sealed class Game : IDisposable
     public void Dispose()
     {
         Application.logMessageReceived -= CountControls;
-        // Stops the server first; its client threads end on their next pass, before the client goes.
         FrameLoop.Reset();
-        Thread.Sleep(100);
         client?.Dispose();
     }
 }
