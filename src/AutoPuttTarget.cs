@@ -164,7 +164,7 @@ public class AutoPuttTarget : MonoBehaviour
             {
                 projectorRing2.material = activeMaterial;
             }
-            else if (!GlobalState.puttingEnabled && ballDistance <= 100.0f)
+            else if (!GlobalState.puttingEnabled && ballDistance <= GlobalState.gimmeDistances[2])
             {
                 projectorRing3.material = activeMaterialOuter;
             }

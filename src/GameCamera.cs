@@ -36,8 +36,8 @@ public class GameCamera : MonoBehaviour
     public GameObject aimTarget;
     public float horizontalOffset = 0;
     /// <summary>
-    /// The unmodified projection is cached so the horizontal shift is rebuilt every frame and never
-    /// piles up.
+    /// The unmodified projection is rebuilt every frame from the current field of view, so the
+    /// horizontal shift never piles up and the tracking field of view takes effect.
     /// </summary>
     private Matrix4x4 originalProj;
 
@@ -62,6 +62,9 @@ public class GameCamera : MonoBehaviour
     // Update is called once per frame
     void LateUpdate()
     {
+        // An assigned projection ignores later field of view changes until it is reset.
+        camera.ResetProjectionMatrix();
+        originalProj = camera.projectionMatrix;
         Matrix4x4 modifiedProj = originalProj;
 
         if (isTracking == true && target != null)

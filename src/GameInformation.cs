@@ -139,12 +139,13 @@ public class GameInformation : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the menu and background callbacks are removed; the map and menu button handlers
-    /// registered in OnEnable stay attached.
+    /// The menu button's handler and the menu and background callbacks are removed; the map's
+    /// handler stays attached.
     /// </summary>
     void OnDisable()
     {
         Debug.Log("Unregister!");
+        root.Q<Button>("ogsButton").clicked -= HandleMenuClick;
         settingsButton.UnregisterCallback<ClickEvent>(OnSettingsClick);
         scorecardButton.UnregisterCallback<ClickEvent>(OnScorecardClick);
         exitButton.UnregisterCallback<ClickEvent>(OnExitClick);
@@ -442,11 +443,11 @@ public class GameInformation : MonoBehaviour
         {
             // Shift held moves the ball; otherwise the aim point snaps. Both delegates must be
             // assigned or the call throws.
-            onMoveBallPosition(transposedPosition);
+            onMoveBallPosition(worldPosition);
         }
         else
         {
-            onSnapAimPoint(transposedPosition);
+            onSnapAimPoint(worldPosition);
         }
     }
 

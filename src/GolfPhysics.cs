@@ -253,7 +253,7 @@ public class GolfPhysics : MonoBehaviour
         }
 
         // Point count is reset to zero here, after the points are cleared.
-        trail.gameObject.SetActive(false);
+        HideTrail();
         trailPositions.Clear();
         DrawTrail();
     }
@@ -287,7 +287,7 @@ public class GolfPhysics : MonoBehaviour
             if (collider != this.collider)
             {
                 Debug.Log($"EnableNearbyColliders on GameObject: {collider.gameObject.name}");
-                Physics.IgnoreCollision(this.collider, collider, true);
+                Physics.IgnoreCollision(this.collider, collider, false);
             }
         }
         hitColliders = null;
@@ -339,6 +339,8 @@ public class GolfPhysics : MonoBehaviour
         shot.spinSpeed = 0.0f;
         FreezeBall(true);
         positionStarted = transform.position;
+        // A putt rolls from where it starts, so its roll is measured from there.
+        positionLanded = transform.position;
         shotData = shot;
         isPutt = true;
         // Counts as landed and grounded from the start, so ground physics apply on the first step.

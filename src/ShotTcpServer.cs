@@ -92,6 +92,8 @@ public class ShotTcpServer
     {
         NetworkStream stream = client.GetStream();
         byte[] buffer = new byte[4096];
+        // Received text that does not yet hold a whole message waits here for the next read.
+        string pending = "";
 
         try
         {
@@ -112,36 +114,40 @@ public class ShotTcpServer
                 // Try reading. A closed connection also polls as readable, and its read returns 0 bytes.
                 if (client.Client.Poll(0, SelectMode.SelectRead))
                 {
-                    // Each Read of up to 4096 bytes is parsed as exactly one JSON document.
+                    // A read may hold several messages, or part of one: each whole JSON object is
+                    // parsed on its own, and an unfinished one waits for the next read.
                     int bytesRead = stream.Read(buffer, 0, buffer.Length);
                     if (bytesRead > 0)
                     {
-                        string message = System.Text.Encoding.UTF8.GetString(buffer, 0, bytesRead);
-                        Debug.Log("Message " + message);
-                        try {
-                            ReceivedJsonData receivedData = JsonUtility.FromJson<ReceivedJsonData>(message);
-                            Debug.Log(receivedData.type);
-                            Debug.Log(JsonUtility.ToJson(receivedData));
-                            if (receivedData != null)
-                            {
-                                // A type other than "shot" or "control" is ignored without a log.
-                                if (receivedData.type == "shot")
-                                {
-                                    Debug.Log($"Parsed SHOT: (ballSpeed={receivedData.shot.ballSpeed})");
-                                    enqueueShotCallback(receivedData.shot);
-                                } else if (receivedData.type == "control")
-                                {
-                                    Debug.Log($"Parsed CONTROL: (command={receivedData.control.command},state={receivedData.control.state})");
-                                    enqueueControlCallback(receivedData.control);
-                                }
-                            } else
-                            {
-                                Debug.LogWarning("Received message is not valid JSON for ReceivedJsonData.");
-                            }
-                        }
-                        catch (System.Exception e)
+                        pending += System.Text.Encoding.UTF8.GetString(buffer, 0, bytesRead);
+                        foreach (string message in TakeMessages(ref pending))
                         {
-                            Debug.LogWarning("JSON Parsing Error: " + e.Message);
+                            Debug.Log("Message " + message);
+                            try {
+                                ReceivedJsonData receivedData = JsonUtility.FromJson<ReceivedJsonData>(message);
+                                Debug.Log(receivedData?.type);
+                                Debug.Log(JsonUtility.ToJson(receivedData));
+                                if (receivedData != null)
+                                {
+                                    // A type other than "shot" or "control" is ignored without a log.
+                                    if (receivedData.type == "shot")
+                                    {
+                                        Debug.Log($"Parsed SHOT: (ballSpeed={receivedData.shot.ballSpeed})");
+                                        enqueueShotCallback(receivedData.shot);
+                                    } else if (receivedData.type == "control")
+                                    {
+                                        Debug.Log($"Parsed CONTROL: (command={receivedData.control.command},state={receivedData.control.state})");
+                                        enqueueControlCallback(receivedData.control);
+                                    }
+                                } else
+                                {
+                                    Debug.LogWarning("Received message is not valid JSON for ReceivedJsonData.");
+                                }
+                            }
+                            catch (System.Exception e)
+                            {
+                                Debug.LogWarning("JSON Parsing Error: " + e.Message);
+                            }
                         }
                     }
                     else
@@ -160,6 +166,54 @@ public class ShotTcpServer
         }
 
         client.Close();
+    }
+
+    /// <summary>
+    /// Takes each whole JSON object from the front of pending and leaves an unfinished one there.
+    /// Text outside an object, or an object that a new one breaks off, is taken as it stands, so
+    /// that its parse error is logged.
+    /// </summary>
+    static List<string> TakeMessages(ref string pending)
+    {
+        List<string> messages = new List<string>();
+        int start = 0, depth = 0;
+        bool inString = false, escaped = false;
+        char previous = ' ';
+        for (int i = 0; i < pending.Length; i++)
+        {
+            char c = pending[i];
+            if (inString)
+            {
+                if (escaped) escaped = false;
+                else if (c == '\\') escaped = true;
+                else if (c == '"') inString = false;
+            }
+            else if (c == '"' && depth > 0) inString = true;
+            else if (c == '{')
+            {
+                // Inside an object a new one can only follow ':', ',' or '['.
+                if (depth == 0 || ":,[".IndexOf(previous) < 0)
+                {
+                    if (pending.Substring(start, i - start).Trim().Length > 0) messages.Add(pending.Substring(start, i - start));
+                    start = i;
+                    depth = 0;
+                }
+                depth++;
+            }
+            else if (c == '}' && depth > 0 && --depth == 0)
+            {
+                messages.Add(pending.Substring(start, i + 1 - start));
+                start = i + 1;
+            }
+            if (!char.IsWhiteSpace(c)) previous = c;
+        }
+        pending = pending.Substring(start);
+        if (depth == 0 && pending.Trim().Length > 0)
+        {
+            messages.Add(pending);
+            pending = "";
+        }
+        return messages;
     }
     
     public void ResetShotResult() {

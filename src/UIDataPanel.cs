@@ -15,7 +15,13 @@ public class UIDataPanel : MonoBehaviour
 
     public void Init(string label, string value, float sizeFactor=1f)
     {
-        gameObject.AddComponent<Image>().color = OGSColors.BackgroundColor;
+        // A repeated Init keeps the one Image, since a second Graphic cannot be added.
+        Image background = GetComponent<Image>();
+        if (background == null)
+        {
+            background = gameObject.AddComponent<Image>();
+        }
+        background.color = OGSColors.BackgroundColor;
 
         // Because of the null checks, a repeated Init leaves the existing label and value text as
         // they were.

@@ -30,6 +30,10 @@ public class WaterDialog : MonoBehaviour
 
     private void OnDisable()
     {
+        dropButton.clicked -= HandleButtonClick;
+        rehitButton.clicked -= HandleButtonClick;
+        mulliganButton.clicked -= HandleButtonClick;
+        root.UnregisterCallback<TransitionEndEvent>(OnAnimationEnded);
     }
 
     private void Start()

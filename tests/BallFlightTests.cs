@@ -29,6 +29,15 @@ public class BallFlightTests
         Assert.Equal(ball.heightSamples.Count, ball.distanceSamples.Count);
         Assert.True(ball.heightSamples.Count > 20);
         Assert.True(ball.positionLanded.z > 150 && ball.positionEnded.z > ball.positionLanded.z);
+
+        // A putt from there, after the trail was reset: its roll runs from its start, its trail shows.
+        ball.Reset();
+        ball.ResetTrail();
+        ball.PuttShot(Scene.Shot(4, 0, 0));
+        Assert.True(Scene.StepUntil(() => ball.shotEnded, 1000));
+        Assert.Equal(ball.ballData.total, ball.ballData.roll, 3);
+        Assert.True(ball.transform.GetChild(0).gameObject.activeInHierarchy);
+        Assert.True(ball.transform.GetChild(0).GetComponent<LineRenderer>().enabled);
     }
 
     [Fact]

@@ -33,6 +33,7 @@ public class ComponentTests
         Assert.True(flying.z > 100f);
         Assert.InRange(flying.z - camera.transform.position.z, 0f, 12f);
         Assert.Equal(60f, camera.fieldOfView);
+        Assert.Equal(1f / Mathf.Tan(30f * Mathf.Deg2Rad), camera.projectionMatrix.m11, 3);
         Assert.Equal(0f, camera.projectionMatrix.m02);
 
         // Not tracking while the shot is in the air: the camera pitches up to keep the ball in view.
@@ -73,6 +74,10 @@ public class ComponentTests
             FrameLoop.Step();
             Assert.Equal(new[] { "TargetInactive", "TargetInactive", "TargetActiveOuter" },
                 new[] { "TargetDecal3", "TargetDecal6", "TargetDecal24" }.Select(n => Decal(n, "GreenTargets_green2")));
+            // 7.9 from the hole: outside an outer gimme of 7 no ring lights.
+            GlobalState.gimmeDistances = new[] { 3f, 6f, 7f };
+            FrameLoop.Step();
+            Assert.Equal("TargetInactive", Decal("TargetDecal24", "GreenTargets_green2"));
         }
 
         using (var game = new Game("course.json", s => s.Replace("\"puttingEnabled\": false", "\"puttingEnabled\": true"), () => Object.FindFirstObjectByType<OGSCourseData>().holes.RemoveAt(0)))

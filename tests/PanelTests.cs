@@ -146,6 +146,12 @@ public class PanelTests
         Assert.Equal(centre.x + map.orthographicSize * map.aspect / 2f, ball.x, 2);
         // On the rough, 0.06 over its top.
         Assert.Equal(0.05f, ball.y, 3);
+
+        // With no ground under the click the aim stays on the map's plane, not at the camera.
+        Object.Destroy(Object.FindObjectsOfType<BoxCollider>().First(c => c.name == "ob").gameObject);
+        FrameLoop.Step();
+        mapRender.SendEvent(new PointerDownEvent { localPosition = new Vector3(400, 150, 0) });
+        Assert.Equal(0f, game.manager.aimStick.transform.position.y);
     }
 
     [Fact]

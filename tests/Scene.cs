@@ -16,6 +16,7 @@ public static class Scene
         GlobalState.activePlayerIndex = 0;
         GlobalState.elevation = 0f;
         GlobalState.puttingEnabled = false;
+        GlobalState.gimmeDistances = new[] { 3f, 6f, 24f };
         GlobalState.displayUnits = OGSDisplayUnits.Imperial;
         GlobalState.gameScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
     }

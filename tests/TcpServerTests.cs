@@ -66,6 +66,10 @@ public class TcpServerTests
             Send(stream, "{\"type\":\"control\",\"control\":{\"command\":4,\"state\":0}}");
             Send(stream, "{not json");
             Send(stream, "{\"type\":\"control\",\"control\":{\"command\":12,\"state\":2}}");
+            // Two messages in one write, then one split across two writes.
+            Send(stream, "{\"type\":\"control\",\"control\":{\"command\":2,\"state\":0}}{\"type\":\"control\",\"control\":{\"command\":3,\"state\":0}}");
+            Send(stream, "{\"type\":\"control\",\"control\":{\"comm");
+            Send(stream, "and\":5,\"state\":0}}");
 
             Assert.True(shots.TryTake(out ShotData shot, 3000));
             Assert.Equal(150.5f, shot.ballSpeed);
@@ -76,6 +80,11 @@ public class TcpServerTests
             Assert.True(controls.TryTake(out control, 3000), "the client stays connected after bad JSON");
             Assert.Equal(ControlCommand.ToggleMap, control.command);
             Assert.Equal(ControlDataState.Up, control.state);
+            foreach (ControlCommand expected in new[] { ControlCommand.DistanceIncrease, ControlCommand.DistanceDecrease, ControlCommand.ClubDown })
+            {
+                Assert.True(controls.TryTake(out control, 3000));
+                Assert.Equal(expected, control.command);
+            }
             Assert.Contains(warnings, w => w.StartsWith("JSON Parsing Error"));
 
             server.SendSettings();

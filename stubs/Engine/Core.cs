@@ -90,6 +90,11 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             var component = (Component)Activator.CreateInstance(type, true);
+            if (component is UI.Graphic && GetComponent<UI.Graphic>() != null)
+            {
+                Debug.LogError($"Can't add {type.Name} to {name}: it already has a Graphic.");
+                return null;
+            }
             if (component is Transform rect)
             {
                 // A RectTransform takes the place of the plain Transform, keeping its place in the tree.

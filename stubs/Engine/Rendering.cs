@@ -120,6 +120,7 @@ namespace UnityEngine
             get => customProjection ?? (orthographic ? Ortho() : Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane));
             set => customProjection = value;
         }
+        public void ResetProjectionMatrix() => customProjection = null;
 
         Matrix4x4 Ortho()
         {
