@@ -194,7 +194,8 @@ public class ShotTcpServer
                 // Inside an object a new one can only follow ':', ',' or '['.
                 if (depth == 0 || ":,[".IndexOf(previous) < 0)
                 {
-                    if (pending.Substring(start, i - start).Trim().Length > 0) messages.Add(pending.Substring(start, i - start));
+                    string before = pending.Substring(start, i - start);
+                    if (!string.IsNullOrWhiteSpace(before)) messages.Add(before);
                     start = i;
                     depth = 0;
                 }
@@ -208,7 +209,7 @@ public class ShotTcpServer
             if (!char.IsWhiteSpace(c)) previous = c;
         }
         pending = pending.Substring(start);
-        if (depth == 0 && pending.Trim().Length > 0)
+        if (depth == 0 && !string.IsNullOrWhiteSpace(pending))
         {
             messages.Add(pending);
             pending = "";
