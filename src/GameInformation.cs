@@ -317,7 +317,7 @@ public class GameInformation : MonoBehaviour
             float carryDistance = ballPhysics.ballData.carry;
             float totalDistance = ballPhysics.ballData.total;
             float rollDistance = ballPhysics.ballData.roll;
-            float heightFeet = ballPhysics.ballData.height;
+            float height = ballPhysics.ballData.height;
             float lateralDistance = ballPhysics.ballData.lateral;
             // Ball data is in meters; only the yards setting converts, with height going to feet
             // rather than yards.
@@ -326,7 +326,7 @@ public class GameInformation : MonoBehaviour
                 carryDistance *= OGSUnitConversions.YardsInMeter;
                 totalDistance *= OGSUnitConversions.YardsInMeter;
                 rollDistance *= OGSUnitConversions.YardsInMeter;
-                heightFeet *= OGSUnitConversions.FeetInMeter;
+                height *= OGSUnitConversions.FeetInMeter;
                 lateralDistance *= OGSUnitConversions.YardsInMeter;
             }
 
@@ -344,7 +344,7 @@ public class GameInformation : MonoBehaviour
             carryValue.text = carryDistance.ToString("F1");
             totalValue.text = totalDistance.ToString("F1");
             rollValue.text = rollDistance.ToString("F1");
-            heightValue.text = heightFeet.ToString("F1");
+            heightValue.text = height.ToString("F1");
             lateralValue.text = lateralText;
 
         }

@@ -9,7 +9,7 @@ using OGSServer;
 /// </summary>
 public class GameModeRange : GameMode
 {
-    private RangeTarget puttTarget;
+    private RangeTarget rangeTarget;
     public int shotCount;
     public GameModes gameMode;
 
@@ -38,10 +38,10 @@ public class GameModeRange : GameMode
         {
             // The target component is added to whatever ground object is hit, so repeated Setup
             // calls stack extra RangeTarget components.
-            puttTarget = hit.collider.gameObject.AddComponent<RangeTarget>();
-            puttTarget.golfBall = golfBall;
-            puttTarget.golfPhysics = golfPhysics;
-            puttTarget.SetTargetPosition(pos);
+            rangeTarget = hit.collider.gameObject.AddComponent<RangeTarget>();
+            rangeTarget.golfBall = golfBall;
+            rangeTarget.golfPhysics = golfPhysics;
+            rangeTarget.SetTargetPosition(pos);
         }
     }
 
@@ -101,9 +101,9 @@ public class GameModeRange : GameMode
 
         aimStick.transform.position = currentAimPosition;
 
-        // puttTarget stays null when CreateTarget's raycast misses the ground, and then this line
+        // rangeTarget stays null when CreateTarget's raycast misses the ground, and then this line
         // throws on any club change or aim update.
-        puttTarget.SetTargetPosition(currentAimPosition);
+        rangeTarget.SetTargetPosition(currentAimPosition);
     }
 
     override public void ClubUp()
@@ -123,7 +123,7 @@ public class GameModeRange : GameMode
     override public void UpdateAimPosition(Vector3 newPosition)
     {
         currentAimPosition = newPosition;
-        puttTarget.SetTargetPosition(newPosition);
+        rangeTarget.SetTargetPosition(newPosition);
     }
 }
 public class GameModeRangeGame : GameMode

@@ -39,11 +39,11 @@ public class MapClickToWorld : MonoBehaviour, IPointerClickHandler
             localPoint.y);
 
         // Convert normalized map coordinates to world space
-        float camWidth = mapCamera.orthographicSize * 2;
-        float camHeight = camWidth * mapCamera.aspect;
+        float camHeight = mapCamera.orthographicSize * 2;
+        float camWidth = camHeight * mapCamera.aspect;
 
-        float worldX = (normalizedX - 0.5f) * camHeight;
-        float worldZ = (normalizedY - 0.5f) * camWidth;
+        float worldX = (normalizedX - 0.5f) * camWidth;
+        float worldZ = (normalizedY - 0.5f) * camHeight;
 
         // Optionally use camera transform for rotation/offset
         Vector3 offset = new Vector3(worldX, worldZ, 0);

@@ -87,8 +87,8 @@ public class MapUI : MonoBehaviour
         TextMeshPro holeTextObject = holeMarker.GetComponentInChildren<TextMeshPro>();
         float holeDistance = Vector3.Distance(activeGame.currentHolePosition, activeGame.currentBallPosition);
         if (GlobalState.displayUnits == OGSDisplayUnits.Imperial) {
-            float aimDistanceYards = Mathf.Round(holeDistance * OGSUnitConversions.YardsInMeter);
-            holeTextObject.text = holeDistanceBetween > 1f ? aimDistanceYards.ToString() : "";
+            float holeDistanceYards = Mathf.Round(holeDistance * OGSUnitConversions.YardsInMeter);
+            holeTextObject.text = holeDistanceBetween > 1f ? holeDistanceYards.ToString() : "";
         } else {
             float holeDistanceRounded = Mathf.Round(holeDistance);
             holeTextObject.text = holeDistanceBetween > 1f ? holeDistanceRounded.ToString() : "";

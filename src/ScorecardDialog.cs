@@ -113,38 +113,38 @@ public class ScorecardDialog : MonoBehaviour
             Label colLabel = playerRow.Q<Label>("colLabel");
             colLabel.text = p.name;
 
-            int totalP1 = 0;
-            int totalP2 = 0;
+            int scoreOut = 0;
+            int scoreIn = 0;
             for(int i = 0; i < GlobalState.courseData.holes.Count; i++)
             {
                 // Each player's scorecard and holesFinished must hold at least as many entries as
                 // the course has holes.
                 int score = p.scorecard[i];
-                int hole = p.holesFinished[i];
+                int holeFinished = p.holesFinished[i];
                 if (i < 9)
                 {
-                    totalP1 += score;
+                    scoreOut += score;
                 }
                 else
                 {
-                    totalP2 += score;
+                    scoreIn += score;
                 }
 
                 // A hole shows "-" unless it is finished and has a positive score, but its score
                 // still counts in the sums. For example, a pending 3 adds to the out total while
                 // showing "-".
-                string text = (hole > 0 && score > 0) ? score.ToString() : "-";
+                string text = (holeFinished > 0 && score > 0) ? score.ToString() : "-";
                 // Unlike the par labels, this label is not null-checked, so the row template needs
                 // a label for every hole.
                 Label col = playerRow.Q<Label>(string.Format("col{0}", i+1));
                 col.text = text;
             }
             Label colOut = playerRow.Q<Label>("colOut");
-            if (colOut != null) colOut.text = string.Format("{0}", totalP1);
+            if (colOut != null) colOut.text = string.Format("{0}", scoreOut);
             Label colIn = playerRow.Q<Label>("colIn");
-            if (colIn != null) colIn.text = string.Format("{0}", totalP2);
+            if (colIn != null) colIn.text = string.Format("{0}", scoreIn);
             Label colTotal = playerRow.Q<Label>("colTotal");
-            if (colTotal != null) colTotal.text = string.Format("{0}", totalP1 + totalP2);
+            if (colTotal != null) colTotal.text = string.Format("{0}", scoreOut + scoreIn);
         }
     }
 }
