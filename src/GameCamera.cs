@@ -178,8 +178,7 @@ public class GameCamera : MonoBehaviour
                 // Overshoot is capped at one viewport height, so the tilt never exceeds
                 // maxTiltAngle.
                 float overViewport = Mathf.Min((viewportPoint.y - 1.0f), 1.0f);
-                float percent = overViewport;
-                float tiltAngle = percent * maxTiltAngle;
+                float tiltAngle = overViewport * maxTiltAngle;
 
                 // Tilt only ever grows during a shot, so the camera does not bob back down.
                 if (tiltAngle > maxTiltApplied)
@@ -229,7 +228,7 @@ public class GameCamera : MonoBehaviour
                 lookDirection = Vector3.forward;
             }
 
-            // 3. Apply Rotation: First LookRotation (yaw) then tilt around right axis
+            // Apply Rotation: First LookRotation (yaw) then tilt around right axis
             lookRot = Quaternion.LookRotation(lookDirection, Vector3.up);
 
             transform.rotation = lookRot * tiltRotation;

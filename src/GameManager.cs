@@ -184,8 +184,7 @@ public class GameManager : MonoBehaviour
         }
         else
         {
-            Vector3 ball = golfBall.transform.position;
-            Physics.Raycast(ball + Vector3.up, Vector3.down, out RaycastHit hit, 2f, activeGame.groundLayers);
+            Physics.Raycast(golfBall.transform.position + Vector3.up, Vector3.down, out RaycastHit hit, 2f, activeGame.groundLayers);
             golfPhysics.LaunchShot(shot, aimStick, hit.collider);
         }
 

@@ -43,9 +43,7 @@ public class MouseControl : MonoBehaviour
             // A press and a release in the same frame still make a shot. The zero vectors give
             // speed 0, angles 0, axis 0 and spin 1000.
             isDragging = true;
-            Vector2 mousePosition = mouse.position.ReadValue();
-
-            startPos = mousePosition;
+            startPos = mouse.position.ReadValue();
             apexPos = startPos;
             maxBackswingY = startPos.y;
             minBackswingY = startPos.y;
@@ -67,8 +65,7 @@ public class MouseControl : MonoBehaviour
 
         if (isDragging && mouse.rightButton.wasReleasedThisFrame)
         {
-            Vector2 mousePosition = mouse.position.ReadValue();
-            endPos = mousePosition;
+            endPos = mouse.position.ReadValue();
 
             isDragging = false;
 
@@ -87,31 +84,25 @@ public class MouseControl : MonoBehaviour
         // point where the mouse is released (fwd) representing the "swing".
         Vector2 swingVector = endPos - apexPos;
 
-        Vector2 swingVectorCopy = swingVector;
-
         // Example: 400 px of swing gives speed 100. The 215 cap is reached at 860 px.
-        returnVal.ballSpeed = swingVectorCopy.magnitude * speedMultiplier;
+        returnVal.ballSpeed = swingVector.magnitude * speedMultiplier;
         returnVal.ballSpeed = Mathf.Clamp(returnVal.ballSpeed, BS_MIN, BS_MAX);
 
         // HLA = Horizontal launch angle
-        float swingAngle = Mathf.Atan2(swingVectorCopy.x, swingVectorCopy.y);
+        float swingAngle = Mathf.Atan2(swingVector.x, swingVector.y);
         // Straight up is 0 degrees and a lean right is positive: (100, 100) gives 45. VLA uses
         // upward pixels only: 540 px on a 1080 px screen gives 540/1080*90*0.3 = 13.5.
         returnVal.horizontalLaunchAngle = Mathf.Clamp(swingAngle * Mathf.Rad2Deg, HLA_MIN, HLA_MAX);
 
         // VLA = Vertical launch angle
-        returnVal.verticalLaunchAngle = Mathf.Clamp(swingVectorCopy.y / Screen.height * 90f * vlaMultiplier, VLA_MIN, VLA_MAX);
+        returnVal.verticalLaunchAngle = Mathf.Clamp(swingVector.y / Screen.height * 90f * vlaMultiplier, VLA_MIN, VLA_MAX);
 
         // CA = Comparing down/up angle "cross" product to determine the curvature that was created when swinging
         // Converted into a [-45:45] range for OGS.
 
-        // Create copies of the vectors for further manipulation
-        Vector2 backswingVectorCopy = backswingVector;
-        Vector2 swingVectorCopy2 = swingVector;
-
         // Normalize the vectors for finding out a general curve
-        Vector2 backVectorNormalized = backswingVectorCopy.normalized;
-        Vector2 swingVectorNormalized = swingVectorCopy2.normalized;
+        Vector2 backVectorNormalized = backswingVector.normalized;
+        Vector2 swingVectorNormalized = swingVector.normalized;
         // This is the backswing rotated 90 degrees counter-clockwise, so the dot product below is
         // the swing's signed sideways travel in pixels.
         Vector2 backVectorPerpendicular = new Vector2(-backVectorNormalized.y, backVectorNormalized.x);
