@@ -89,12 +89,12 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
         {
-            var component = (Component)Activator.CreateInstance(type, true);
-            if (component is UI.Graphic && GetComponent<UI.Graphic>() != null)
+            if (typeof(UI.Graphic).IsAssignableFrom(type) && GetComponent<UI.Graphic>() != null)
             {
                 Debug.LogError($"Can't add {type.Name} to {name}: it already has a Graphic.");
                 return null;
             }
+            var component = (Component)Activator.CreateInstance(type, true);
             if (component is Transform rect)
             {
                 // A RectTransform takes the place of the plain Transform, keeping its place in the tree.
